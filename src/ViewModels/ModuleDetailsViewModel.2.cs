@@ -691,5 +691,13 @@ public class ModuleDetailsViewModel : ReactiveObject
                 }
             }
         }
+        // Slot i shows the count of port i+1, as with the labels.
+        CyclesLabel = "Cycles";
+        CyclesLabelVisible = ThisModule.CycleCounts.Count > 0;
+        for (int i = 0; i < ThisModule.CycleCounts.Count; i++)
+        {
+            GetType().GetProperty($"Cycles{i}").SetValue(this, ThisModule.CycleCounts[i].ToString());
+            GetType().GetProperty($"CyclesVisible{i}").SetValue(this, true);
+        }
     }
 }
