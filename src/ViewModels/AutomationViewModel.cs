@@ -870,10 +870,11 @@ public class AutomationViewModel : ReactiveObject
             stepVM.SelectedModule = currentModule;
             stepVM.Address = currentModule.Address;
             stepVM.StepNumber = stepNumber;
-            stepVM.DwellTime = elements[4];
-            stepVM.Units = timeUnits;
-            stepVM.SelectedPath = selectedPath;
             stepVM.Delete += OnDeleteStep;
+            stepVM.CheckDwellTime += OnCheckDwellTime;
+            stepVM.Units = timeUnits;
+            stepVM.DwellTime = elements[4];
+            stepVM.SelectedPath = selectedPath;
 
             AutomationSteps.Add(stepVM);
         }
