@@ -98,7 +98,7 @@ namespace RcmxGui.ViewModels
             {
                 // The label is sent to the device; the backing field changes only after the device
                 // accepts it. The call is not awaited, so PropertyChanged fires before the field
-                // updates.
+                // updates, and again once it has.
                 if (value != label)
                 {
                     updateInstrumentLabel(value!);
@@ -207,6 +207,7 @@ namespace RcmxGui.ViewModels
             {
                 await Instrument!.UpdateInstrumentAliasAsync(newLabel);
                 label = newLabel;
+                this.RaisePropertyChanged(nameof(Label));
             }
             catch(Exception e)
             {
