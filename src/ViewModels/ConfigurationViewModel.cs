@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Diagnostics.Metrics;
 using System.Diagnostics.Tracing;
 using System.IO;
+using Path = System.IO.Path;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;

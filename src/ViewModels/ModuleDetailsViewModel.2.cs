@@ -20,7 +20,7 @@ namespace RcmxGui.ViewModels;
 /// Per-module details view with 13 display slots (0–12). Each slot has a label, a cycles value and
 /// two visibility flags, and the slots are matched to each other by their numeric suffix.
 /// </summary>
-public class ModuleDetailsViewModel : ReactiveObject
+public partial class ModuleDetailsViewModel
 {
     public readonly Module ThisModule;
 

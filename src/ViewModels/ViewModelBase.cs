@@ -1,0 +1,8 @@
+using ReactiveUI;
+
+namespace RcmxGui.ViewModels
+{
+    public class ViewModelBase : ReactiveObject
+    {
+    }
+}
