@@ -55,9 +55,9 @@ namespace RcmxGui.Models
         {
             if (logFile != null)
             {
-                // logFile is not reset to null, so StartLogging after Close does not reopen the
-                // file.
+                // logFile is reset to null, so StartLogging after Close opens the file again.
                 logFile.Close();
+                logFile = null;
             }
         }
     }

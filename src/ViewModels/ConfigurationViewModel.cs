@@ -556,7 +556,7 @@ public class ConfigurationViewModel : ReactiveObject
     /// <summary>
     /// Asks for a log file only when logging is being switched on. Cancelling the picker turns the
     /// checkbox back off, so the UI never shows logging as enabled without a file. Switching
-    /// logging off raises no Log event here.
+    /// logging off raises the Log event with false.
     /// </summary>
     private async void onEnableLogging()
     {
@@ -579,6 +579,10 @@ public class ConfigurationViewModel : ReactiveObject
             {
                 ErrorLogging = false;
             }
+        }
+        else
+        {
+            SetLogging(ErrorLogging, filePath);
         }
     }
 

@@ -123,19 +123,30 @@ namespace RcmxGui.Tests
         public async Task DataLogHoldsEachCommandAndReplyWhileLoggingIsOn()
         {
             string logFile = System.IO.Path.GetTempFileName();
+            string secondLogFile = System.IO.Path.GetTempFileName();
             Session session = new Session();
             SwitchControlViewModel switchControl = session.Main.MySwitchControlViewModel;
-            session.Main.MyConfigurationViewModel.SetLogging(true, logFile);
+            ConfigurationViewModel configuration = session.Main.MyConfigurationViewModel;
+            configuration.SetLogging(true, logFile);
             switchControl.Module1_SelectedPathAlias = "Port 2";
             await Session.Until(() => session.Main.ActiveService.ModuleList[0].CurrentPath.State == State.Port_2);
 
-            session.Main.MyConfigurationViewModel.SetLogging(false, string.Empty);
+            configuration.ErrorLogging = false;
+            configuration.ErrorLoggingCommand.Execute(null);
             switchControl.Module1_SelectedPathAlias = "Port 1";
             await Session.Until(() => session.Main.ActiveService.ModuleList[0].CurrentPath.State == State.Port_1);
 
             string log = File.ReadAllText(logFile);
             Assert.Contains(": SPDT:1:STATE:2\t1\n", log);
             Assert.DoesNotContain("SPDT:1:STATE:1", log);
+
+            configuration.SetLogging(true, secondLogFile);
+            switchControl.Module1_SelectedPathAlias = "Port 2";
+            await Session.Until(() => session.Main.ActiveService.ModuleList[0].CurrentPath.State == State.Port_2);
+            configuration.ErrorLoggingCommand.Execute(null);
+
+            Assert.Contains(": SPDT:1:STATE:2\t1\n", File.ReadAllText(secondLogFile));
+            Assert.Equal(log, File.ReadAllText(logFile));
             Assert.Empty(session.Errors);
         }
 
