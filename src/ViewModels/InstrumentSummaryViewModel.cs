@@ -171,12 +171,7 @@ namespace RcmxGui.ViewModels
                 Connection = Instrument.Connection;
                 Firmware = Instrument.Firmware;
                 Protocol = Instrument.Protocol.ToString().ToUpper();
-                // ProtocolVisible is never reset here, so it stays true after switching to a
-                // device that is not on Ethernet.
-                if(Instrument.Connection == "Ethernet")
-                {
-                    ProtocolVisible = true;
-                }
+                ProtocolVisible = Instrument.Connection == "Ethernet";
             }
         }
 

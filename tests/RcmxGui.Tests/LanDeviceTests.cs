@@ -38,6 +38,12 @@ namespace RcmxGui.Tests
             Assert.Equal("Port 1", session.Main.MySwitchControlViewModel.Module2_SelectedPathAlias);
             Assert.Equal("Disconnected", session.Main.MySwitchControlViewModel.Module3_SelectedPathAlias);
             Assert.Equal(protocol.ToUpper(), session.Main.MyInstrumentSummaryViewModel.Protocol);
+            Assert.True(session.Main.MyInstrumentSummaryViewModel.ProtocolVisible);
+
+            session.Main.ActiveService = session.Main.Instruments[0];
+            Assert.False(session.Main.MyInstrumentSummaryViewModel.ProtocolVisible);
+            session.Main.ActiveService = instrument;
+            Assert.True(session.Main.MyInstrumentSummaryViewModel.ProtocolVisible);
         }
 
         [AvaloniaTheory]
