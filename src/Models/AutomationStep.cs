@@ -1,6 +1,7 @@
 using ReactiveUI;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace RcmxGui.Models
 {
@@ -96,10 +97,9 @@ namespace RcmxGui.Models
         /// <summary>
         /// Executes this step now
         /// </summary>
-        public async void Run()
+        public async Task Run()
         {
-            // This is async void: the caller cannot await the switch change, and an exception from
-            // SetSwitchState is not returned to the caller.
+            // The caller awaits the switch change, so an exception from SetSwitchState reaches it.
             await thisSwitchBox.SetSwitchState(Module, Path);
         }
     }

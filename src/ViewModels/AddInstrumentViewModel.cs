@@ -49,9 +49,6 @@ namespace RcmxGui.ViewModels
             get { return password; } 
             set
             {
-                password = value;
-                // The field is assigned first, so RaiseAndSetIfChanged finds it equal to the value
-                // and raises no change notification.
                 this.RaiseAndSetIfChanged(ref password, value);
             }
         }
@@ -64,7 +61,6 @@ namespace RcmxGui.ViewModels
             get { return protocol; } 
             set
             {
-                protocol = value;
                 this.RaiseAndSetIfChanged(ref protocol, value);
 
                 switch (protocol)
@@ -114,7 +110,6 @@ namespace RcmxGui.ViewModels
             } 
             set
             {
-                sshLogin = value;
                 this.RaiseAndSetIfChanged(ref sshLogin, value);
             }
         }
@@ -152,7 +147,6 @@ namespace RcmxGui.ViewModels
             }
             set
             {
-                search = value;
                 this.RaiseAndSetIfChanged(ref search, value);
             }
         }

@@ -3,6 +3,7 @@ using RcmxGui.Models;
 using ReactiveUI;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace RcmxGui.ViewModels
@@ -63,9 +64,9 @@ namespace RcmxGui.ViewModels
             }
         }
 
-        public void Run()
+        public Task Run()
         {
-            automationStep.Run();
+            return automationStep.Run();
         }
 
         /// <summary>
@@ -241,9 +242,7 @@ namespace RcmxGui.ViewModels
 
                 dwellTime = value;
                 automationStep.DwellTime = value;
-                // This raises PropertyChanging rather than PropertyChanged, so a bound view is not
-                // told the value has changed.
-                this.RaisePropertyChanging();
+                this.RaisePropertyChanged();
             }
         }
 

@@ -271,6 +271,7 @@ public class AutomationViewModel : ReactiveObject
         }
         else
         {
+            DeleteSingleStepEnabled = true;
             ForwardDirectionEnabled = true;
             ReverseDirectionEnabled = true;
             BiDirectionEnabled = true;
@@ -400,16 +401,17 @@ public class AutomationViewModel : ReactiveObject
                                     // even if the pause wait just ended.
                                     if (!this.runStopped)
                                     {
-                                        step.Run();
+                                        await step.Run();
                                     }
 
                                     // This delay is the point where a run can be stopped.
                                     // OnStopSteps cancels the token, the delay throws, and the
                                     // catch below marks the run stopped and leaves the step loop.
+                                    // Any other failure goes on to the error report below.
                                     await Task.Delay(dwellTime, tokenSource.Token);
                                     await Task.Yield();
                                 }
-                                catch
+                                catch (OperationCanceledException)
                                 {
                                     runStopped = true;
                                     tokenSource.Dispose();
@@ -452,12 +454,12 @@ public class AutomationViewModel : ReactiveObject
                                 {
                                     if (!this.runStopped)
                                     {
-                                        step.Run();
+                                        await step.Run();
                                     }
                                     await Task.Delay(dwellTime, tokenSource.Token);
                                     await Task.Yield();
                                 }
-                                catch
+                                catch (OperationCanceledException)
                                 {
                                     runStopped = true;
                                     tokenSource.Dispose();
@@ -494,6 +496,15 @@ public class AutomationViewModel : ReactiveObject
                 this.RaiseError(ex.Message);
                 OnStopSteps();
             }
+            catch (Exception ex)
+            {
+                this.RaiseError(ex.Message);
+                OnStopSteps();
+            }
+        }
+        else
+        {
+            setButtonStates(false);
         }
 
         // Only a counted run that was not stopped reports Complete. Continuous runs end only by
@@ -501,6 +512,7 @@ public class AutomationViewModel : ReactiveObject
         if (!this.runStopped && runCompleted)
         {
             this.StatusBarText = "Complete";
+            DeleteSingleStepEnabled = true;
             StopButtonEnabled = false;
             PauseButtonEnabled = false;
             RunButtonEnabled = true;

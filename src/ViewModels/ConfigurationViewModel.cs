@@ -650,9 +650,9 @@ public class ConfigurationViewModel : ReactiveObject
                 newEthernetConfig.TelnetPort = int.Parse(TelnetPort);
             }
             await Instrument!.SetEthernetConfiguration(newEthernetConfig);
-            // This blocks the calling thread, and so the UI, for seven seconds after the write,
-            // before the device is reconnected.
-            System.Threading.Thread.Sleep(7000);
+            // Waits seven seconds after the write, without blocking the UI, before the device is
+            // reconnected.
+            await Task.Delay(7000);
             RaiseError("Ethernet configuration updated successfully");
             // Clear the module list before reinitializing connection.
             Instrument!.ModuleList.Clear();
@@ -756,7 +756,8 @@ public class ConfigurationViewModel : ReactiveObject
             // executable path using the FILE$? and GUI$? markers.
             startInfo.ArgumentList.Add($"FILE$?{firmwareFilePath}GUI$?{guiExePath}");
             File.SetAttributes(tempFilePath, FileAttributes.Normal);
-            await Process.Start(startInfo)!.WaitForExitAsync();
+            using var updater = Process.Start(startInfo)!;
+            await updater.WaitForExitAsync();
             
             // Clear the module list after install.
             Instrument!.ModuleList.Clear();

@@ -162,9 +162,9 @@ namespace RcmxGui.ViewModels
             if(Instrument != null)
             {
                 ModelName = Instrument.ModelName;
-                // This path also goes through the Label setter, so loading a device whose label
-                // differs from the cached one sends an alias update back to it.
-                Label = Instrument.Label;
+                // The field is set directly, so loading a device sends no alias update back to it.
+                label = Instrument.Label;
+                this.RaisePropertyChanged(nameof(Label));
                 SerialNumber = Instrument.SerialNumber;
                 Port = Instrument.Port;
                 IpAddress = Instrument.IpAddress;

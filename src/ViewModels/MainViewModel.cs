@@ -256,9 +256,6 @@ namespace RcmxGui.ViewModels
                 try
                 {
                     bool matchFound = false;
-                    // Set for every listed serial, even ones already present, so the "No new
-                    // devices" dialog appears only when enumeration returns nothing.
-                    newDeviceFound = true;
                     foreach (InstrumentService instrument1 in Instruments)
                     {
                         // Simulated instruments never count as a match, so a real device with the
@@ -276,6 +273,9 @@ namespace RcmxGui.ViewModels
                     {
                         continue;
                     }
+                    // Set only for a serial that is not listed yet, so the "No new devices"
+                    // dialog appears when every connected device is already in the list.
+                    newDeviceFound = true;
                     InstrumentService new_instrument = new InstrumentService(ComType.usb, dataLogger);
                     await new_instrument.ConnectToDeviceUsb(serialNumber);
                     Instruments.Add(new_instrument);

@@ -287,10 +287,15 @@ public class ProgrammingViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Appends to StatusLine rather than replacing it, so callers clear it first.
+    /// Appends to StatusLine rather than replacing it, so callers clear it first. With no active
+    /// instrument there is no history, and nothing is added.
     /// </summary>
     private void OnLoadCommandHistory()
     {
+        if (Instrument == null)
+        {
+            return;
+        }
         foreach (string msg in Instrument.CommandHistory)
         {
             string[] msgdata = msg.Split('\t');

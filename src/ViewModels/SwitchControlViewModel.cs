@@ -309,8 +309,9 @@ public class SwitchControlViewModel : ReactiveObject
 		set
 		{
 			// The returned task is not awaited. The property-changed notification therefore fires
-			// before the alias is stored, and errors arrive later through Error. Instrument must
-			// be set, and the list must have at least this many modules, or the indexer throws.
+			// before the alias is stored, and again once it is; errors arrive later through Error.
+			// Instrument must be set, and the list must have at least this many modules, or the
+			// indexer throws.
 			HandleAliasChangedAsync(Instrument.ModuleList[0], value);
 			this.RaisePropertyChanged("Module1_Alias");
 		}
@@ -921,18 +922,25 @@ public class SwitchControlViewModel : ReactiveObject
 			j++;
 			num--;
 		}
-		while (i < num)
+		try
 		{
-			// Port numbers on the device are 1-based, while i is 0-based.
-			string cmd = $":UNIT:{module.Address}:PORT:{i + 1}:PLABEL:{labels[i]}";
-			// The local alias is set before the write is awaited. If the write throws, the label
-			// stays changed locally, and the exception escapes this async void method.
-			module.Paths[j].Alias = labels[i];
-			response = await Instrument.WriteToDevice(cmd);
-			// The newest entry goes at index 0, so the history reads newest-first.
-			Instrument.CommandHistory.Insert(0, $"{DateTime.Now.ToLongTimeString()}\t{cmd}\t{response}");
-			i++;
-			j++;
+			while (i < num)
+			{
+				// Port numbers on the device are 1-based, while i is 0-based.
+				string cmd = $":UNIT:{module.Address}:PORT:{i + 1}:PLABEL:{labels[i]}";
+				response = await Instrument.WriteToDevice(cmd);
+				// The local alias is set only once the device has taken the label, so a failed
+				// write leaves it as it was and is reported through Error.
+				module.Paths[j].Alias = labels[i];
+				// The newest entry goes at index 0, so the history reads newest-first.
+				Instrument.CommandHistory.Insert(0, $"{DateTime.Now.ToLongTimeString()}\t{cmd}\t{response}");
+				i++;
+				j++;
+			}
+		}
+		catch (Exception e)
+		{
+			RaiseError("An unexpected error occurred: " + e.Message);
 		}
 		updateUiBoundProperties();
 	}
@@ -1142,6 +1150,7 @@ public class SwitchControlViewModel : ReactiveObject
 			{
 				await Instrument.UpdateSwitchAlias(myModule, value);
 				myModule.Alias = value;
+				this.RaisePropertyChanged($"Module{Instrument.ModuleList.IndexOf(myModule) + 1}_Alias");
 			}
 		}
 		catch (Exception e)

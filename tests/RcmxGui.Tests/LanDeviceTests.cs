@@ -90,12 +90,15 @@ namespace RcmxGui.Tests
             await session.AddLanDevice("Telnet", "2323", StandInDevice.Password);
             InstrumentService instrument = session.Main.ActiveService;
             SwitchControlViewModel switchControl = session.Main.MySwitchControlViewModel;
+            string shownAlias = null;
+            switchControl.PropertyChanged += (sender, e) =>
+                shownAlias = e.PropertyName == "Module4_Alias" ? switchControl.Module4_Alias : shownAlias;
 
             switchControl.Module1_SelectedPathAlias = "Port 3";
             await Session.Until(() => instrument.ModuleList[0].CurrentPath.State == State.Port_3);
             switchControl.Module4_Alias = "Crossover";
             session.Main.MyInstrumentSummaryViewModel.Label = "Rack A";
-            await Session.Until(() => instrument.Label == "Rack A" && instrument.ModuleList[3].Alias == "Crossover");
+            await Session.Until(() => instrument.Label == "Rack A" && shownAlias == "Crossover");
             Assert.Equal("3", await instrument.WriteToDevice("SP4T:1:STATE?"));
             Assert.Equal("Crossover", await instrument.WriteToDevice(":UNIT:4:LABEL?"));
             Assert.Equal("Rack A", await instrument.WriteToDevice(":LABEL?"));
@@ -137,6 +140,34 @@ namespace RcmxGui.Tests
             await Session.Until(() => instrument.CommandHistory.Count(line => line.Contains(":PLABEL:")) == 4);
             Assert.Equal("Mixer", await instrument.WriteToDevice(":UNIT:1:PORT:2:PLABEL?"));
             Assert.Empty(session.Errors);
+        }
+
+        [AvaloniaFact]
+        public async Task ALostDeviceIsReportedAndNeitherLabelsNorRunsGoOn()
+        {
+            using StandInDevice device = new StandInDevice();
+            Session session = new Session();
+            await session.AddLanDevice("HTTP", "8080", StandInDevice.Password);
+            InstrumentService instrument = session.Main.ActiveService;
+            session.Main.ModuleDetailsDialog.RegisterHandler(context =>
+            {
+                ModuleDetailsViewModel details = new ModuleDetailsViewModel(context.Input) { Label0 = "Mixer" };
+                device.Dispose();
+                context.SetOutput(details);
+            });
+
+            session.Main.MySwitchControlViewModel.Switch1ShowCycles.Execute(null);
+
+            await Session.Until(() => session.Errors.Count == 1);
+            Assert.Equal("Port 1", instrument.ModuleList[0].Paths[1].Alias);
+
+            AutomationViewModel automation = session.Main.MyAutomationViewModel;
+            automation.AddStep.Execute(null);
+            automation.RunSteps.Execute(null);
+
+            await Session.Until(() => session.Errors.Count == 2);
+            Assert.All(session.Errors, error => Assert.Contains("Connection refused", error));
+            Assert.True(automation.RunButtonEnabled && !automation.StopButtonEnabled);
         }
 
         [AvaloniaFact]

@@ -83,6 +83,43 @@ namespace RcmxGui.Tests
             await Session.Until(() => automation.StatusBarText == "Complete");
             Assert.Equal("Cycle Count: 2", automation.CycleCountText);
             Assert.Equal(State.Port_5, sp6t.CurrentPath.State);
+            Assert.True(automation.DeleteSingleStepEnabled);
+            Assert.Empty(session.Errors);
+        }
+
+        [AvaloniaTheory]
+        [InlineData(false, null, "1")]
+        [InlineData(true, null, "-1")]
+        [InlineData(false, "1", "-1")]
+        public async Task AutomationReportsARunThatCannotGoOnAndReturnsToIdle(bool continuous, string cycles, string dwellSeconds)
+        {
+            Session session = new Session();
+            AutomationViewModel automation = session.Main.MyAutomationViewModel;
+            automation.AddStep.Execute(null);
+            automation.AutomationSteps[0].Units = "s";
+            automation.AutomationSteps[0].DwellTime = dwellSeconds;
+            automation.Continuous = continuous;
+            automation.Cycled = !continuous;
+            automation.NumberOfCycles = cycles;
+
+            automation.RunSteps.Execute(null);
+
+            await Session.Until(() => session.Errors.Count == 1);
+            Assert.Equal("Stopped", automation.StatusBarText);
+            Assert.True(automation.RunButtonEnabled && automation.AddButtonEnabled && !automation.StopButtonEnabled);
+        }
+
+        [AvaloniaFact]
+        public void RunningWithEveryStepDeletedLeavesTheControlsIdle()
+        {
+            Session session = new Session();
+            AutomationViewModel automation = session.Main.MyAutomationViewModel;
+            automation.AddStep.Execute(null);
+            automation.AutomationSteps[0].DeleteThisStep.Execute(null);
+
+            automation.RunSteps.Execute(null);
+
+            Assert.True(automation.RunButtonEnabled && automation.AddButtonEnabled && !automation.StopButtonEnabled);
             Assert.Empty(session.Errors);
         }
 
