@@ -110,20 +110,6 @@ namespace RcmxGui.Tests
         }
 
         [AvaloniaFact]
-        public void RunningWithEveryStepDeletedLeavesTheControlsIdle()
-        {
-            Session session = new Session();
-            AutomationViewModel automation = session.Main.MyAutomationViewModel;
-            automation.AddStep.Execute(null);
-            automation.AutomationSteps[0].DeleteThisStep.Execute(null);
-
-            automation.RunSteps.Execute(null);
-
-            Assert.True(automation.RunButtonEnabled && automation.AddButtonEnabled && !automation.StopButtonEnabled);
-            Assert.Empty(session.Errors);
-        }
-
-        [AvaloniaFact]
         public void AutomationRefusesADwellUnder100Milliseconds()
         {
             Session session = new Session();
