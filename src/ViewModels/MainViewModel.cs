@@ -146,12 +146,12 @@ namespace RcmxGui.ViewModels
             }
             catch (Exception)
             {
-                string message1;
+                string action;
                 if (enabled == true)
-                    message1 = "enable";
+                    action = "enable";
                 else
-                    message1 = "disable";
-                OnErrorRaised("Unexpected error: could not " + message1 + " logging");
+                    action = "disable";
+                OnErrorRaised("Unexpected error: could not " + action + " logging");
             }
 
         }
@@ -256,20 +256,20 @@ namespace RcmxGui.ViewModels
                 try
                 {
                     bool matchFound = false;
-                    foreach (InstrumentService instrument1 in Instruments)
+                    foreach (InstrumentService listedInstrument in Instruments)
                     {
                         // Simulated instruments never count as a match, so a real device with the
                         // same serial is still added.
-                        if (serialNumber == instrument1.SerialNumber && instrument1.Simulated == false)
+                        if (serialNumber == listedInstrument.SerialNumber && listedInstrument.Simulated == false)
                         {
                             matchFound = true;
-                            instrument = instrument1;
+                            instrument = listedInstrument;
                             break;
                         }
                     }
                     // Skips a serial only when it matches an instrument that is not Ethernet; a
                     // serial matching an Ethernet entry still gets a new USB connection.
-                    if (matchFound && (!matchFound || instrument.ComType != ComType.ethernet))
+                    if (matchFound && instrument.ComType != ComType.ethernet)
                     {
                         continue;
                     }
@@ -324,7 +324,7 @@ namespace RcmxGui.ViewModels
             }
             catch (Exception ex)
             {
-                await ErrorDialog.Handle(ex.Message); ;
+                await ErrorDialog.Handle(ex.Message);
             }
         }
     }

@@ -212,7 +212,6 @@ public class ProgrammingViewModel : ReactiveObject
             if (Instrument != null)
             {
                 string time = DateTime.Now.ToLongTimeString();
-                time.PadRight(TIME_TOTAL_WIDTH);
                 string command = string.Empty;
               // Null or empty commands are ignored silently, with nothing sent or recorded.
               if (Command != null && Command != string.Empty) {
@@ -227,35 +226,35 @@ public class ProgrammingViewModel : ReactiveObject
                 // first. Fields are tab-separated as time, command, response.
                 Instrument.CommandHistory.Insert (0, $"{time}\t{Command}\t{response}");
 
-                string atb = string.Empty;
-                foreach (string atp in Instrument.CommandHistory)
+                string history = string.Empty;
+                foreach (string entry in Instrument.CommandHistory)
                 {
                     // A tab inside the response splits it into extra fields, and only the first
                     // three fields are shown.
-                    string[] atpdata = atp.Split('\t');
+                    string[] fields = entry.Split('\t');
                     time = string.Empty;
                     command = string.Empty;
                     response = string.Empty;
 
-                    if (atpdata.Length > 0)
+                    if (fields.Length > 0)
                     {
-                        time = atpdata[0].PadRight(TIME_TOTAL_WIDTH);
+                        time = fields[0].PadRight(TIME_TOTAL_WIDTH);
                     }
 
-                    if (atpdata.Length > 1)
+                    if (fields.Length > 1)
                     {
-                        command = atpdata[1].PadRight(COMMAND_TOTAL_WIDTH);
+                        command = fields[1].PadRight(COMMAND_TOTAL_WIDTH);
                     }
 
-                    if (atpdata.Length > 2)
+                    if (fields.Length > 2)
                     {
-                        response = atpdata[2];
+                        response = fields[2];
                     }
 
-                    atb += $"{time}{command}{response}\n";
+                    history += $"{time}{command}{response}\n";
                 }
 
-                StatusLine = atb;
+                StatusLine = history;
               }
             }
         }
