@@ -616,10 +616,9 @@ public partial class ModuleDetailsViewModel
     /// </summary>
     private void populateFieldsInitial()
     {
-        // MTS modules and modules whose Type is still the enum default show paths 0 and 1 directly
-        // in slots 0 and 1. This branch assumes Paths has at least two entries and reads no
-        // further than index 1.
-        if (ThisModule.Type == ModuleType.MTS || ThisModule.Type == default(ModuleType)) 
+        // MTS and SPDT modules show paths 0 and 1 directly in slots 0 and 1. This branch assumes
+        // Paths has at least two entries and reads no further than index 1.
+        if (ThisModule.Type == ModuleType.MTS || ThisModule.Type == ModuleType.SPDT) 
         {
             Label0 = ThisModule.Paths[0].Alias;
             Label1 = ThisModule.Paths[1].Alias;

@@ -911,20 +911,20 @@ public class SwitchControlViewModel : ReactiveObject
 		labels.Add(result.Label11);
 		int i = 0;
 		int j = 0;
-		// Only the first twelve labels exist, so labels[i] throws once num exceeds 12.
-		int num = module.Paths.Count;
-		// Modules whose Type is neither the zero value nor MTS have one extra leading entry in
+		// Only the first twelve labels exist, so labels[i] throws once labelCount exceeds 12.
+		int labelCount = module.Paths.Count;
+		// Modules whose Type is neither SPDT nor MTS have one extra leading entry in
 		// Paths that is not labelled. That entry is skipped by starting j at 1, and one fewer
 		// label is sent. Example: with 5 paths, ports 1 to 4 get labels 0 to 3, and those labels
 		// are stored on Paths[1] to Paths[4].
-		if (module.Type != 0 && module.Type != ModuleType.MTS)
+		if (module.Type != ModuleType.SPDT && module.Type != ModuleType.MTS)
 		{
 			j++;
-			num--;
+			labelCount--;
 		}
 		try
 		{
-			while (i < num)
+			while (i < labelCount)
 			{
 				// Port numbers on the device are 1-based, while i is 0-based.
 				string cmd = $":UNIT:{module.Address}:PORT:{i + 1}:PLABEL:{labels[i]}";
@@ -1145,7 +1145,7 @@ public class SwitchControlViewModel : ReactiveObject
 		{
 			// The module is looked up by reference identity, not by equality, so only the exact
 			// instance taken from ModuleList matches.
-			Module myModule = Instrument.ModuleList.Find((Module x) => System.Object.ReferenceEquals(x, module));
+			Module myModule = Instrument.ModuleList.Find(x => ReferenceEquals(x, module));
 			if (myModule.Alias != value)
 			{
 				await Instrument.UpdateSwitchAlias(myModule, value);
