@@ -1,7 +1,9 @@
+using Avalonia.Media;
 using ReactiveUI;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace RcmxGui.Models
 {
@@ -56,7 +58,7 @@ namespace RcmxGui.Models
         /// <summary>
         /// Brush containing the background color of this step
         /// </summary>
-        public global::Avalonia.Media.IBrush Background { get; set; } = global::Avalonia.Media.Brushes.White;
+        public IBrush Background { get; set; } = Brushes.White;
 
         /// <summary>
         /// Is this step allowed to be deleted?
@@ -66,7 +68,7 @@ namespace RcmxGui.Models
         /// <summary>
         /// User interface command handler that is raised when this step should be deleted
         /// </summary>
-        public System.Windows.Input.ICommand DeleteThisStep { get; }
+        public ICommand DeleteThisStep { get; }
 
         // Public constructor
         public AutomationStep(InstrumentService instrument, int stepNumber)

@@ -229,13 +229,10 @@ namespace RcmxGui.ViewModels
                     return;
                 }
 
-                var asInt = 0;
-
                 // The warning is raised for text that is not an integer, or for fewer than 100 in
                 // ms. For example, "50" with ms warns but "50" with s does not. The value is still
-                // stored either way. The || operator short-circuits, so int.Parse only runs after
-                // TryParse has succeeded.
-                if (!int.TryParse(value, out asInt) || int.Parse(value) < 100 && Units == "ms")
+                // stored either way.
+                if (!int.TryParse(value, out var asInt) || asInt < 100 && Units == "ms")
                 {
                     RaiseCheckDwellTimeEvent();    
                 }

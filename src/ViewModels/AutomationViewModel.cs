@@ -43,8 +43,6 @@ public class AutomationViewModel : ReactiveObject
         this.PauseSteps = ReactiveCommand.Create(this.OnPauseSteps);
         this.SaveSteps = ReactiveCommand.Create(this.OnSaveSteps);
         this.LoadSteps = ReactiveCommand.Create(this.OnLoadSteps);
-
-        this.AddStep = ReactiveCommand.Create(this.OnAddStep);
     }
 
     public delegate void EventHandler(string message);
@@ -552,7 +550,7 @@ public class AutomationViewModel : ReactiveObject
     /// </summary>
     private void OnPauseSteps()
     {
-        if (this.RunPaused == true)
+        if (this.RunPaused)
         {
             PauseStepsButtonText = "Pause";
             this.RunPaused = false;
@@ -745,8 +743,6 @@ public class AutomationViewModel : ReactiveObject
         }
 
         streamWriter.Close();
-
-        return;
     }
 
     /// <summary>
@@ -772,8 +768,7 @@ public class AutomationViewModel : ReactiveObject
             var currentModule = new Module(ModuleType.SPDT, 1, "foo");
             var line = await streamReader.ReadLineAsync();
 
-            List<string> elements = new();
-            elements = line.Split(',').ToList();
+            List<string> elements = line.Split(',').ToList();
 
             if (elements.Count < 5)
             {
@@ -783,11 +778,7 @@ public class AutomationViewModel : ReactiveObject
             }
 
             // A module matches only when both its address and its alias match the row.
-            if (Int32.TryParse(elements[0], out var moduleAddress))
-            {
-                // Do nothing
-            }
-            else
+            if (!Int32.TryParse(elements[0], out var moduleAddress))
             {
                 throw new Exception($"Invalid format at line number {stepNumber + 1}");
             }
@@ -842,11 +833,9 @@ public class AutomationViewModel : ReactiveObject
                 throw new Exception($"Dwell time units '{timeUnits}' at line number {stepNumber + 1} is not valid.");
             }
                 
-            var dwellTime = 0;
-                
             // On load the dwell time must be a positive integer. The 100 ms minimum is checked
             // later, when the run starts.
-            if (Int32.TryParse(elements[4], out dwellTime) 
+            if (Int32.TryParse(elements[4], out var dwellTime) 
                 && dwellTime > 0)
             {
                 dwellTimeValid = true;

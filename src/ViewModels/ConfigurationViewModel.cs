@@ -36,7 +36,7 @@ public class ConfigurationViewModel : ReactiveObject
     public event EventHandler? Error;
     public event LoggingHandler? Log;
 
-    public ReactiveUI.Interaction<string, string[]> SelectFilesInteraction => selectFilesInteraction;
+    public Interaction<string, string[]> SelectFilesInteraction => selectFilesInteraction;
     public ICommand SaveStatesCommand { get; }
     public ICommand UpdateEthernetCommand { get; }
     public ICommand UpdateFirmwareCommand { get; }
@@ -395,7 +395,7 @@ public class ConfigurationViewModel : ReactiveObject
     private string telnetPort = string.Empty;
     private InstrumentService? instrument;
     private EthernetConfiguration ethernetConfiguration = new EthernetConfiguration();
-    private readonly ReactiveUI.Interaction<string, string[]> selectFilesInteraction;
+    private readonly Interaction<string, string[]> selectFilesInteraction;
     private bool errorLogging;
     public static FilePickerFileType TxtType { get; } = new FilePickerFileType("Text File")
     { Patterns = new[] { "*.txt" } };
@@ -430,7 +430,7 @@ public class ConfigurationViewModel : ReactiveObject
                 getCurrentConfigs();
             }
         };
-        selectFilesInteraction = new ReactiveUI.Interaction<string, string[]>();
+        selectFilesInteraction = new Interaction<string, string[]>();
         SaveStatesCommand = ReactiveCommand.Create(OnSaveStates);
         UpdateEthernetCommand = ReactiveCommand.Create(OnSaveEthernetConfig);
         UpdateFirmwareCommand = ReactiveCommand.Create(OnUpdateFirmware);

@@ -178,8 +178,6 @@ namespace RcmxGui.ViewModels
         private string firstCharToUpper(string input)
         {
             string? substring = string.Empty;
-            _ = string.Empty;
-            _ = string.Empty;
 
             if (input == null || input.Length == 0)
                 return string.Empty;
