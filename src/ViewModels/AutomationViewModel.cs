@@ -146,7 +146,7 @@ public class AutomationViewModel : ReactiveObject
     /// Converts a unit name to milliseconds. For example, a dwell of 2 with units "min" gives 2 *
     /// 60000 = 120000 ms. The keys must match UnitList, because the run looks up step.Units here.
     /// </summary>
-    private Dictionary<string, int> getMilliseconds = new()
+    private Dictionary<string, int> millisecondsPerUnit = new()
     {
         { "ms", 1 },
         { "s", 1000 },
@@ -375,7 +375,7 @@ public class AutomationViewModel : ReactiveObject
                                 step.Background = Brushes.LightBlue;
                                 // The dwell time in milliseconds is recomputed for each step on
                                 // every pass, from the step's current Units and DwellTime.
-                                var dwellTime = getMilliseconds[step.Units] * int.Parse(step.DwellTime);
+                                var dwellTime = millisecondsPerUnit[step.Units] * int.Parse(step.DwellTime);
 
                                 // A zero dwell only gets here for non-ms units with a value of 0.
                                 // The 1 ms delay still yields between steps.
@@ -434,7 +434,7 @@ public class AutomationViewModel : ReactiveObject
                             foreach (var step in mySteps)
                             {
                                 step.Background = Brushes.LightBlue;
-                                var dwellTime = getMilliseconds[step.Units] * int.Parse(step.DwellTime);
+                                var dwellTime = millisecondsPerUnit[step.Units] * int.Parse(step.DwellTime);
 
                                 if (dwellTime == 0)
                                 {
