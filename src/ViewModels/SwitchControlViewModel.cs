@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using RcmxGui.Models;
@@ -794,14 +795,14 @@ public class SwitchControlViewModel : ReactiveObject
 		// raiseSwitchHandler invokes this event without a null check, so this subscription must
 		// exist before any SelectedPathAlias setter runs.
 		OnSwitchHandler += onSwitchRaised;
-		mainViewModel.PropertyChanged += delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		mainViewModel.PropertyChanged += delegate(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "ActiveService")
 			{
 				Instrument = mainViewModel.ActiveService;
 			}
 		};
-		mainViewModel.PropertyChanged += delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		mainViewModel.PropertyChanged += delegate(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "SelectedTabIndex" && mainViewModel.SelectedTabIndex == 0)
 			{
